@@ -76,4 +76,15 @@ namespace QuickTest
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.InternalCall)]
     Parameters GetParameters();
   }
+
+  /// <summary>
+  /// A test's parameter set; only handed from GetParameters to Test.Run.
+  /// </summary>
+  [Guid("5D8B3E27-6A4C-4F19-8E02-7C1A9B4D3E65")]
+  [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+  [TypeIdentifier]
+  [ComImport]
+  public interface Parameters
+  {
+  }
 }
