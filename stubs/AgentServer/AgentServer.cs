@@ -38,19 +38,25 @@ namespace AgentServerStub
         public void Start()
         {
             _Listener.Start();
-            new Thread(() =>
+            _Listener.BeginGetContext(Accept, null);
+        }
+
+        private void Accept(IAsyncResult result)
+        {
+            HttpListenerContext _Context;
+            try
             {
-                while (_Listener.IsListening)
-                {
-                    try
-                    {
-                        Answer(_Listener.GetContext());
-                    }
-                    catch (Exception)
-                    {
-                    }
-                }
-            }) { IsBackground = true }.Start();
+                _Context = _Listener.EndGetContext(result);
+                _Listener.BeginGetContext(Accept, null);
+            }
+            catch (Exception)
+            {
+                return;
+            }
+            lock (_Listener)
+            {
+                Answer(_Context);
+            }
         }
 
         public void Stop()

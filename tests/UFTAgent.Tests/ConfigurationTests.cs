@@ -19,26 +19,21 @@ namespace UFTAgent.Tests
         private static string[] Check(string configFile)
         {
             AppDomain _Domain = AppDomain.CreateDomain("settings", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = configFile });
-            try
+            _Domain.DoCallBack(() =>
             {
-                _Domain.DoCallBack(() =>
-                {
-                    MemoryAppender _Memory = new MemoryAppender();
-                    BasicConfigurator.Configure(_Memory);
-                    string _Previous = Environment.CurrentDirectory;
-                    Environment.CurrentDirectory = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
-                    bool _Ok = AgentConfiguration.CheckConfigurationIsOK();
-                    string[] _Result = { _Ok.ToString(), AgentConfiguration.AgentCode, AgentConfiguration.AquaServiceUrl, AgentConfiguration.WindowTitle,
-                        AgentConfiguration.KeepAliveSendingFrequencyMs.ToString(), AgentConfiguration.MaxGUILogEntries.ToString(), AgentConfiguration.TempDirectory, Environment.CurrentDirectory };
-                    Environment.CurrentDirectory = _Previous;
-                    AppDomain.CurrentDomain.SetData("result", _Result.Concat(_Memory.GetEvents().Select(e => e.RenderedMessage)).ToArray());
-                });
-                return (string[])_Domain.GetData("result");
-            }
-            finally
-            {
-                AppDomain.Unload(_Domain);
-            }
+                MemoryAppender _Memory = new MemoryAppender();
+                BasicConfigurator.Configure(_Memory);
+                string _Previous = Environment.CurrentDirectory;
+                Environment.CurrentDirectory = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+                bool _Ok = AgentConfiguration.CheckConfigurationIsOK();
+                string[] _Values = { _Ok.ToString(), AgentConfiguration.AgentCode, AgentConfiguration.AquaServiceUrl, AgentConfiguration.WindowTitle,
+                    AgentConfiguration.KeepAliveSendingFrequencyMs.ToString(), AgentConfiguration.MaxGUILogEntries.ToString(), AgentConfiguration.TempDirectory, Environment.CurrentDirectory };
+                Environment.CurrentDirectory = _Previous;
+                AppDomain.CurrentDomain.SetData("result", _Values.Concat(_Memory.GetEvents().Select(e => e.RenderedMessage)).ToArray());
+            });
+            string[] _Result = (string[])_Domain.GetData("result");
+            AppDomain.Unload(_Domain);
+            return _Result;
         }
 
         private static string Config(string appSettings)

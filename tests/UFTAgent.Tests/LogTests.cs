@@ -40,6 +40,7 @@ namespace UFTAgent.Tests
                 Application.DoEvents();
                 Assert.Equal(new[] { "line 3", "line 4", "line 5" }, ((ListView)_Form.Controls[0]).Items.Cast<ListViewItem>().Select(item => item.Text));
             }
+            AgentLogicController.InitializeLogging(null);
         }
     }
 }
