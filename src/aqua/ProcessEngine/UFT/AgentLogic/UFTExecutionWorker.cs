@@ -193,6 +193,9 @@ namespace aqua.ProcessEngine.UFT.AgentLogic
 
                         // start test
                         uft.Test.Run(resultsOpt, false, args);
+                        // Reports progress and turns a server's abort request for this execution into _aborted.
+                        toCheckAborted = new System.Threading.Timer(state => { if (SendInProgressStatusAndCheckForAbort(utask.ProcessElementExecutionId, new List<ExecutionLogMessage>())) _aborted = true; },
+                                                                   null, AgentConfiguration.KeepAliveSendingFrequencyMs, AgentConfiguration.KeepAliveSendingFrequencyMs);
 
                         
                         // wait for execution to finish
