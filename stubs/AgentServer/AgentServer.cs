@@ -80,12 +80,10 @@ namespace AgentServerStub
                 _Reply = new XElement(XName.Get(_Method.Name + "Response", aquaAgentWebservice.Ns));
                 if (_Result != null)
                 {
-                    XDocument _Doc = new XDocument();
-                    using (var _Writer = _Doc.CreateWriter())
-                    {
-                        Serializer(_Method.ReturnType, _Method.Name + "Result", aquaAgentWebservice.Ns).Serialize(_Writer, _Result);
-                    }
-                    _Reply.Add(_Doc.Root);
+                    // Through a StringWriter: Mono's XDocument writer cannot write base64.
+                    StringWriter _Xml = new StringWriter();
+                    Serializer(_Method.ReturnType, _Method.Name + "Result", aquaAgentWebservice.Ns).Serialize(_Xml, _Result);
+                    _Reply.Add(XElement.Parse(_Xml.ToString()));
                 }
             }
             catch (Exception ex)
