@@ -150,15 +150,16 @@ namespace AgentServerStub
 
         public UFTTaskWeb GetUFTTask(string agentCode)
         {
-            string _Tasks = Path.Combine(Agent(agentCode), "tasks");
+            string _Agent = Agent(agentCode);
+            string _Tasks = Path.Combine(_Agent, "tasks");
             string _Task = Directory.Exists(_Tasks) ? Directory.GetDirectories(_Tasks).OrderBy(d => d, StringComparer.Ordinal).FirstOrDefault() : null;
             if (_Task == null)
             {
                 return null;
             }
-            DirectoryInfo _Executions = Directory.CreateDirectory(Path.Combine(Agent(agentCode), "executions"));
+            DirectoryInfo _Executions = Directory.CreateDirectory(Path.Combine(_Agent, "executions"));
             int _Id = _Executions.GetDirectories().Select(d => { int n; return Int32.TryParse(d.Name, out n) ? n : 0; }).DefaultIfEmpty().Max() + 1;
-            Directory.Move(_Task, Execution(agentCode, _Id));
+            Directory.Move(_Task, Path.Combine(_Executions.FullName, _Id.ToString()));
             AttachedScriptFileInfoWeb[] _Files = ScriptFiles(agentCode, _Id).Select((f, i) => new AttachedScriptFileInfoWeb { Id = i }).ToArray();
             return new UFTTaskWeb { ProcessElementExecutionId = _Id, ProcessElement = new ProcessElementWeb { ScriptFiles = _Files } };
         }
