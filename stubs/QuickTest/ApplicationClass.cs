@@ -16,6 +16,13 @@ namespace QuickTest
 
         private DateTime _End;
 
+        private bool _Launched;
+
+        /// <summary>
+        /// How many instances are launched and not quit, as UFT processes left running would be.
+        /// </summary>
+        public static int Running;
+
         public void Open(string TestPath, bool OpenInReadOnlyMode, bool SaveCurrent)
         {
             if (!File.Exists(System.IO.Path.Combine(TestPath, "Test.tsp")))
@@ -86,9 +93,23 @@ namespace QuickTest
 
         public AutoExportReportConfigOptions AutoExportReportConfig { get { return this; } }
 
-        public void Launch() { }
+        public void Launch()
+        {
+            if (!_Launched)
+            {
+                _Launched = true;
+                Interlocked.Increment(ref Running);
+            }
+        }
 
-        public void Quit() { }
+        public void Quit()
+        {
+            if (_Launched)
+            {
+                _Launched = false;
+                Interlocked.Decrement(ref Running);
+            }
+        }
 
         public bool Visible { get; set; }
 

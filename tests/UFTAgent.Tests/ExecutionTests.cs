@@ -11,7 +11,7 @@ namespace UFTAgent.Tests
     public class ExecutionTests : AgentTest
     {
         /// <summary>
-        /// Queues a task: Script.zip holding Test.tsp and Action1/Script.mts (no zip when script is null), and Upload/notes.txt.
+        /// Queues a task: Script.zip holding Test.tsp and Action1/Script.mts (no zip when script is null, no Test.tsp when it is empty), and Upload/notes.txt.
         /// </summary>
         private void Queue(string task, string script)
         {
@@ -24,7 +24,10 @@ namespace UFTAgent.Tests
             }
             using (ZipArchive _Zip = ZipFile.Open(Path.Combine(_Dir, "Script.zip"), ZipArchiveMode.Create))
             {
-                _Zip.CreateEntry("Test.tsp");
+                if (script != "")
+                {
+                    _Zip.CreateEntry("Test.tsp");
+                }
                 using (StreamWriter _Writer = new StreamWriter(_Zip.CreateEntry("Action1/Script.mts").Open()))
                 {
                     _Writer.WriteLine(script);
@@ -82,11 +85,16 @@ namespace UFTAgent.Tests
         [Fact]
         public void ErrorFailsTheTaskAndTheNextTaskRuns()
         {
+            int _Running = QuickTest.ApplicationClass.Running;
             Queue("a", null);
-            Queue("b", "Wait 0");
-            RunUntil(() => Status(2).Length > 1);
+            Queue("b", "");
+            Queue("c", "Wait 0");
+            RunUntil(() => Status(3).Length > 1);
             Assert.StartsWith("Failed\tHasError\tA problem occured while executing the UFT script", Status(1).Single());
-            Assert.StartsWith("Finished", Status(2).Last());
+            // The test can't be opened: UFT, launched by then, is quit.
+            Assert.StartsWith("Failed\tHasError\tA problem occured while executing the UFT script: Cannot open the test", Status(2).Last());
+            Assert.Equal(_Running, QuickTest.ApplicationClass.Running);
+            Assert.StartsWith("Finished", Status(3).Last());
         }
 
         [Fact]

@@ -122,6 +122,7 @@ namespace aqua.ProcessEngine.UFT.AgentLogic
                 if (utask != null)
                 {
                     System.Threading.Timer toCheckAborted = null;
+                    Application uft = null;
                     try
                     {
                         AquaCallbackHelper callbackHelper = new AquaCallbackHelper(AgentConfiguration.AgentCode, _WebService, utask.ProcessElementExecutionId);
@@ -168,7 +169,7 @@ namespace aqua.ProcessEngine.UFT.AgentLogic
                         SendStatusUpdateWithLogMessage(utask.ProcessElementExecutionId, ProcessElementExecutionStatus.Running, "Starting execution", ExecutionLogMessageType.Info);
 
                         // start UFT locally in hidden mode
-                        Application uft = new Application();
+                        uft = new Application();
                         uft.Launch();
                         uft.Visible = false;
                         // The task folder itself is opened as the test, so the zip is expected to
@@ -261,6 +262,18 @@ namespace aqua.ProcessEngine.UFT.AgentLogic
                     }
                     catch (Exception ex)
                     {
+                        if (uft != null)
+                        {
+                            try
+                            {
+                                // Quits UFT when the error came before the normal Quit; an error
+                                // from quitting it again is ignored.
+                                uft.Quit();
+                            }
+                            catch (Exception)
+                            {
+                            }
+                        }
                         UFTKeepaliveWorker.AgentStatus = AgentServerExecutionStatus.Ready;
                         // Any exception, including a failed archive or upload, marks the whole
                         // execution as Failed.
