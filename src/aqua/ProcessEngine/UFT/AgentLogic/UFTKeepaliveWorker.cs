@@ -98,10 +98,10 @@ namespace aqua.ProcessEngine.UFT.AgentLogic
             if (!_StillWorking)
             {
                 _StillWorking = true;
-                
+                aquaAgentWebservice svcConnection = null;
                 try
                 {
-                    aquaAgentWebservice svcConnection = new aquaAgentWebservice();
+                    svcConnection = new aquaAgentWebservice();
                     KeepAlive _KeepAlive = new KeepAlive();
                     _KeepAlive.AgentCode = AgentConfiguration.AgentCode;
                     _KeepAlive.AgentVersion = AgentLogicController.GetExecutingAssemblyVersion();
@@ -122,6 +122,10 @@ namespace aqua.ProcessEngine.UFT.AgentLogic
                     // Always cleared, even on failure, so one error does not block every later
                     // keepalive.
                     _StillWorking = false;
+                    if (svcConnection != null)
+                    {
+                        svcConnection.Dispose();
+                    }
                 }
             }
             else
