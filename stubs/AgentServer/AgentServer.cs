@@ -127,12 +127,11 @@ namespace AgentServerStub
         }
 
         /// <summary>
-        /// The execution's script files, named by their path relative to its folder, in ordinal order.
+        /// The script files in an execution's folder, named by their path relative to it, in ordinal order.
         /// </summary>
-        private string[] ScriptFiles(string agentCode, int id)
+        private static string[] ScriptFiles(string executionDir)
         {
-            string _Dir = Execution(agentCode, id);
-            return Directory.GetFiles(_Dir, "*", SearchOption.AllDirectories).Select(f => f.Substring(_Dir.Length + 1).Replace('\\', '/'))
+            return Directory.GetFiles(executionDir, "*", SearchOption.AllDirectories).Select(f => f.Substring(executionDir.Length + 1).Replace('\\', '/'))
                 .Where(f => f != "status.log" && f != "abort" && !f.StartsWith("attachments/")).OrderBy(f => f, StringComparer.Ordinal).ToArray();
         }
 
@@ -159,15 +158,17 @@ namespace AgentServerStub
             }
             DirectoryInfo _Executions = Directory.CreateDirectory(Path.Combine(_Agent, "executions"));
             int _Id = _Executions.GetDirectories().Select(d => { int n; return Int32.TryParse(d.Name, out n) ? n : 0; }).DefaultIfEmpty().Max() + 1;
-            Directory.Move(_Task, Path.Combine(_Executions.FullName, _Id.ToString()));
-            AttachedScriptFileInfoWeb[] _Files = ScriptFiles(agentCode, _Id).Select((f, i) => new AttachedScriptFileInfoWeb { Id = i }).ToArray();
+            string _Execution = Path.Combine(_Executions.FullName, _Id.ToString());
+            Directory.Move(_Task, _Execution);
+            AttachedScriptFileInfoWeb[] _Files = ScriptFiles(_Execution).Select((f, i) => new AttachedScriptFileInfoWeb { Id = i }).ToArray();
             return new UFTTaskWeb { ProcessElementExecutionId = _Id, ProcessElement = new ProcessElementWeb { ScriptFiles = _Files } };
         }
 
         public AttachedScriptFileWeb GetAttachedScriptFile(string agentCode, int processElementExecutionId, int attachedScriptFileId)
         {
-            string _Name = ScriptFiles(agentCode, processElementExecutionId)[attachedScriptFileId];
-            return new AttachedScriptFileWeb { FileName = _Name, Data = File.ReadAllBytes(Path.Combine(Execution(agentCode, processElementExecutionId), _Name)) };
+            string _Dir = Execution(agentCode, processElementExecutionId);
+            string _Name = ScriptFiles(_Dir)[attachedScriptFileId];
+            return new AttachedScriptFileWeb { FileName = _Name, Data = File.ReadAllBytes(Path.Combine(_Dir, _Name)) };
         }
 
         /// <summary>
