@@ -39,7 +39,7 @@ namespace aqua.ProcessEngine.UFT.AgentLogic
         /// <summary>
         /// When true keep Execution running.
         /// </summary>
-        private static volatile bool _KeepExecutioning = false;
+        private static volatile bool _KeepExecuting = false;
 
         /// <summary>
         /// Service reference.
@@ -74,7 +74,7 @@ namespace aqua.ProcessEngine.UFT.AgentLogic
 
             _ExecutionPollerThread = new Thread(ExecutionThread);
             // Set before Start so the thread's first loop check sees true.
-            _KeepExecutioning = true;
+            _KeepExecuting = true;
             _ExecutionPollerThread.Start();
 
             _Log.Info("Execution Thread started.");
@@ -85,7 +85,7 @@ namespace aqua.ProcessEngine.UFT.AgentLogic
         /// </summary>
         public static void StopExecution()
         {
-            _KeepExecutioning = false;
+            _KeepExecuting = false;
             // Only waits for the loop to exit; the thread sets _StillWorking itself, so a stop
             // called before the thread first runs can return at once.
             while (_StillWorking)
@@ -105,7 +105,7 @@ namespace aqua.ProcessEngine.UFT.AgentLogic
             _StillWorking = true;
             int _i = 0;
 
-            while (_KeepExecutioning)
+            while (_KeepExecuting)
             {
                 UFTTaskWeb utask = null;
                 try
